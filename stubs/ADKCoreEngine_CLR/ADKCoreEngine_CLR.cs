@@ -2,7 +2,6 @@
 // talks to a dispatch station and its radios; this one only lets OTAP run: its SYS service reports
 // one repeater on 127.0.0.1 with a channel for each time slot, and its RCP service answers every
 // over-the-air configuration request with success for each entry.
-using System;
 using System.Collections.Generic;
 using System.Threading;
 
