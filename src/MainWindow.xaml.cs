@@ -164,9 +164,13 @@ namespace OTAP
                     }
                 }
                 dataGridResultList.ItemsSource = _resultList;
-                // The 2 s period pairs with the 5 s due window in CheckScheduleTimer_Elapsed.
+                // The 2 s period pairs with the 5 s due window in CheckScheduleTimer_Elapsed, which
+                // runs on the dispatcher, as the button handlers that edit the same lists do.
                 _checkScheduleTimer = new System.Timers.Timer(2000);
-                _checkScheduleTimer.Elapsed += new ElapsedEventHandler(CheckScheduleTimer_Elapsed);
+                _checkScheduleTimer.Elapsed += delegate(object timer, ElapsedEventArgs args)
+                {
+                    this.Dispatcher.Invoke(DispatcherPriority.Normal, (System.Action)delegate() { CheckScheduleTimer_Elapsed(timer, args); });
+                };
                 _checkScheduleTimer.Start();
             }
             catch
@@ -203,22 +207,27 @@ namespace OTAP
                     {
                         this.Dispatcher.Invoke(DispatcherPriority.Normal, (System.Action)delegate()
                         {
-                            _dispatchStationName = "";
-                            textBlockConnection.Text = "Waiting for device connect......";
-
-
-                            textBoxDispatchID.Text = "";
-
-
                             _channelList.RemoveAt(i);
                             if (_channelList.Count == 0)
                             {
+                                _dispatchStationName = "";
+                                textBlockConnection.Text = "Waiting for device connect......";
+
+
+                                textBoxDispatchID.Text = "";
+
+
                                 btnSetInfo.IsEnabled = false;
                                 btnContactAdd.IsEnabled = false;
                                 btnContactDel.IsEnabled = false;
                                 btnRxGroupAdd.IsEnabled = false;
                                 btnRxGroupDel.IsEnabled = false;
 
+                            }
+                            else
+                            {
+                                // The station stays on its remaining channel.
+                                comboBoxSlotID_SelectionChanged(null, null);
                             }
                         });
                     }
@@ -352,9 +361,8 @@ namespace OTAP
 
 
         /// <summary>
-        /// Runs on a thread-pool thread every 2 s. It touches the command lists and dictionaries
-        /// without the dispatcher, so it can overlap with UI-thread edits to the same collections.
-        /// Any exception is only written to the console.
+        /// Runs on the dispatcher every 2 s, so it never overlaps with UI-thread edits to the
+        /// command lists and dictionaries. Any exception is only written to the console.
         /// </summary>
         private void CheckScheduleTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
@@ -439,7 +447,7 @@ namespace OTAP
 
 
                 // Sends the first pending batch when the link is free. If no dispatch station is
-                // connected, each entry is logged as "failure" but is still handed to SendCommand.
+                // connected, the first batch is dropped instead, with each entry logged as "failure".
                 if (_dicCanSendCommandList.Count != 0)
                 {
                     foreach (KeyValuePair<int, OverTheAirConfigRequest> commandInfo in _dicCanSendCommandList)
@@ -458,11 +466,13 @@ namespace OTAP
                                     dataGridResultList.Items.Refresh();
                                 });
                             }
-
+                            _dicCanSendCommandList.Remove(commandInfo.Key);
+                            break;
                         }
                         if (_sendEnd)
                         {
                             SendCommand(tempCommand);
+                            break;
                         }
                     }
                 }
@@ -593,8 +603,8 @@ namespace OTAP
 
         /// <summary>
         /// Reads the target ID and, for timer send, the schedule time, which must be in the future.
-        /// Immediate sends need a connected dispatch station. A parse failure is swallowed and
-        /// returns true.
+        /// Immediate sends need a connected dispatch station. A time that can't be read is reported
+        /// and returns false.
         /// </summary>
         private bool UpdateTargetIDTime()
         {
@@ -630,14 +640,15 @@ namespace OTAP
             }
             catch (Exception)
             {
+                ShowMessage("Time setting");
             }
-            return true;
+            return false;
         }
 
         /// <summary>
         /// Each checked setting becomes its own entry. They are appended in a fixed order to one
-        /// immediate request for the target, which is queued only once all checked entries are
-        /// present.
+        /// immediate request for the target, which is queued once all checked entries are present,
+        /// or after the last one when a setting failed its check.
         /// </summary>
         private void btnSetInfo_Click(object sender, RoutedEventArgs e)
         {
@@ -663,6 +674,7 @@ namespace OTAP
                 {
                     ChangeButtonIsEnable(false);
                 }
+                int firstIndex = _index;
                 if ((bool)cBRadioID.IsChecked)
                 {
                     SetRadioID();
@@ -690,6 +702,19 @@ namespace OTAP
                 if ((bool)cBGPS.IsChecked)
                 {
                     SetGpsOnOrOff();
+                }
+                // A setting that failed added no entry, so InitAriConfigInfo never saw the checked
+                // count: the entries added go now, and with none the buttons are freed.
+                if (!_isTimerSend && (_index - firstIndex < _selectCheckBoxSum))
+                {
+                    if (_index == firstIndex)
+                    {
+                        ChangeButtonIsEnable(true);
+                    }
+                    else
+                    {
+                        _nowSendCommandList.Add(_dictionaryRealTimeRequest[_targetID.ToString()]);
+                    }
                 }
             }
             catch (Exception)
@@ -821,8 +846,7 @@ namespace OTAP
                 airConfigInfo._dataLen = 4;
 
                 // Converts MHz to Hz for the radio. Example: "145.5" becomes 145500000.
-                // Convert.ToUInt32 rounds to the nearest integer, while CheckRxTxType truncates,
-                // so the two can differ in the last digit.
+                // Convert.ToUInt32 rounds to the nearest integer, as CheckRxTxType does.
                 airConfigInfo._description = Convert.ToUInt32(double.Parse(tBRx.Text) * 1000000);
                 ParseCommand(airConfigInfo, "modify RX frequency");
             }
@@ -942,9 +966,8 @@ namespace OTAP
                     MessageBox.Show("Rx/Tx value invalid, valid range: 100.000000-941.000000.", "OTAP", MessageBoxButton.OK, MessageBoxImage.Error);
                     return false;
                 }
-                // The cast truncates toward zero. A double such as 145.0125 * 1e6 can land just
-                // below the whole number, and the last digit then differs from what was typed.
-                uint tempRxTx = (uint)(double.Parse(rxtx) * 1000000);
+                // Rounded to the nearest Hz, as SetRXSeq and SetTXSeq convert the value sent.
+                uint tempRxTx = Convert.ToUInt32(double.Parse(rxtx) * 1000000);
                 string lastNum = tempRxTx.ToString().Substring(tempRxTx.ToString().Length - 1, 1);
                 if ((lastNum == "0") || (lastNum == "5"))
                 {
@@ -1518,8 +1541,8 @@ namespace OTAP
 
         /// <summary>
         /// Appends one CSV row to the file for the current day, creating the folder and file when
-        /// needed. The header is written once per run, not once per file, so a file started after
-        /// midnight gets no header. Commas in fields are not escaped.
+        /// needed. The header goes into each new file, and before a run's first row. Commas in
+        /// fields are not escaped.
         /// </summary>
         private void SaveHistoryData(AirConfigInfo airConfigInfo)
         {
@@ -1536,6 +1559,7 @@ namespace OTAP
                     {
                         fs.Close();
                     }
+                    _isWriteHeader = false;
 
                 }
                 if (!_isWriteHeader)

@@ -130,10 +130,13 @@ namespace OTAP
         {
             try
             {
-                textBox.Text = textBox.Text.Replace(" ", "");
-                // Removing spaces resets the caret, so it is moved to the end before any further
-                // edits.
-                textBox.SelectionStart = textBox.Text.Length;
+                if (textBox.Text.Contains(" "))
+                {
+                    textBox.Text = textBox.Text.Replace(" ", "");
+                    // Removing spaces resets the caret, so it is moved to the end before any
+                    // further edits.
+                    textBox.SelectionStart = textBox.Text.Length;
+                }
                 if (textBox.Text == "")
                 {
                     return;
@@ -151,11 +154,12 @@ namespace OTAP
                     {
                         // Rejected typing is undone by removing just the added characters, leaving
                         // the earlier text; deletions are never reverted, so the box can hold a
-                        // value below min.
+                        // value below min. So can typing, while one more digit may still bring a
+                        // positive value into range.
                         textBox.Text = textBox.Text.Remove(offset, change[0].AddedLength);
                         textBox.Select(offset, 0);
                     }
-                    else if (tempvalue < min || tempvalue > max)
+                    else if ((tempvalue < min && (tempvalue <= 0 || tempvalue > max / 10)) || tempvalue > max)
                     {
                         textBox.Text = textBox.Text.Remove(offset, change[0].AddedLength);
                         textBox.Select(offset, 0);
@@ -178,8 +182,11 @@ namespace OTAP
         {
             try
             {
-                textBox.Text = textBox.Text.Replace(" ", "");
-                textBox.SelectionStart = textBox.Text.Length;
+                if (textBox.Text.Contains(" "))
+                {
+                    textBox.Text = textBox.Text.Replace(" ", "");
+                    textBox.SelectionStart = textBox.Text.Length;
+                }
                 if (textBox.Text == "")
                 {
                     return;
@@ -198,7 +205,7 @@ namespace OTAP
                         textBox.Text = textBox.Text.Remove(offset, change[0].AddedLength);
                         textBox.Select(offset, 0);
                     }
-                    else if (tempvalue < min || tempvalue > max)
+                    else if ((tempvalue < min && (tempvalue <= 0 || tempvalue * 10 > max)) || tempvalue > max)
                     {
                         textBox.Text = textBox.Text.Remove(offset, change[0].AddedLength);
                         textBox.Select(offset, 0);
